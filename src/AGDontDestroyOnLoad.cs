@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public class AGDontDestroyOnLoad : MonoBehaviour
+{
+    public virtual void Awake()
+    {
+        if (Application.isPlaying)
+            DontDestroyOnLoad(this.gameObject);
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class AGPlatformManager : AGSingletonMonoBehaviour<AGPlatformManager>
+{
+    private static readonly AGLog<AGPlatformManager> Log = new AGLog<AGPlatformManager>();
+    public const string IgnoreFileNamePrefix = "agIgnore";
+    
+    [SerializeField] 
+    private AGThreadLogManager _ThreadLog;
+    
+    [SerializeField] 
+    private AGThreadLogManager ThreadLogManager;
+    
+    /// <summary>
+    /// These properties resolve the singleton on each access and do not cache it.
+    /// </summary>
+    public IAGPlatformPersistency Persistency => AGSingletonMonoBehaviour<AGPlatformPersistency>.Instance;
+    
+    private IPlatform _platform;
+    public AGPlatformAchievements Achievements => AGSingletonMonoBehaviour<AGPlatformAchievements>.Instance;
+    public AGPlayerActivity PlayerActivity => AGSingletonMonoBehaviour<AGPlayerActivity>.Instance;
+    public AGPlatformStats PlayerStats => AGSingletonMonoBehaviour<AGPlatformStats>.Instance;
+    public AGInputSystem Input => AGSingletonMonoBehaviour<AGInputSystem>.Instance;
+
+    private bool _isReady;
+    private readonly Queue<Action> _delayedSetupActions = new Queue<Action>();
+
+    public delegate void AGPlatformUpdate();
+    public event AGPlatformUpdate OnAgPlatformUpdate;
+
+    public delegate void AGPlatformLateUpdate();
+    public event AGPlatformLateUpdate OnAgPlatformLateUpdate;
+    /// <summary>
+    /// Ready only after delayed setup has run and the achievements backend has finished its own
+    /// init.
+    /// </summary>
+    public bool IsReady => _isReady && Achievements.IsReady();
+
+    public void Init()
+    {
+        Log.Debug("################################## AGPlatformManager:");
+        
+        AGSingletonMonoBehaviour<AGPlatformPersistency>.Instance.Init();
+        AGSingletonMonoBehaviour<AGInputSystem>.Instance.Init();
+        AGSingletonMonoBehaviour<AGPlayerActivity>.Instance.Init();
+        AGSingletonMonoBehaviour<AGPlatformAchievements>.Instance.Init();
+        AGSingletonMonoBehaviour<AGPlatformStats>.Instance.Init();
+        
+        // Thread log manager is set up after the platform services, so messages they queue before
+        // this wait in the static queue.
+        ThreadLogManager = AGSingletonMonoBehaviour<AGThreadLogManager>.Instance;
+        ThreadLogManager.Init();
+    }
+
+    public void Update()
+    {
+        if (!_isReady)
+        {
+            Log.Debug("DelayedSetupActions START");
+            
+            // Actions run in registration order during the first Update; an exception here leaves
+            // the queue full and setup runs again next frame.
+            foreach (var action in _delayedSetupActions)
+            {
+                action();
+            }
+            
+            _delayedSetupActions.Clear();
+            // Actions registered after this point never run.
+            _isReady = true;
+            
+            Log.Info("DelayedSetupActions END");
+        }
+
+        OnAgPlatformUpdate?.Invoke();
+    }
+
+    public void LateUpdate()
+    {
+        OnAgPlatformLateUpdate?.Invoke();
+    }
+
+    public void RegisterDelayedSetupActions(Action action)
+    {
+        // Registration after the first Update has no effect, because the queue is never read
+        // again.
+        _delayedSetupActions.Enqueue(action);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public enum AGInputShowAppletResult
+{
+    Failure,
+    Success,
+}
+
+interface IPlatformInputSystem
+{
+    void CanApplyLayout();
+    void ShowDisconnectAppletSync();
+}
