@@ -192,12 +192,11 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
     {
         NoThreadLog.Debug(
             string.Format("SaveSync fileName:{0} saveSize:{1} EnterWriteLock", fileName, saveData.Length));
+        CheckSaveMetaData(fileName, saveMetaData);
         // Held until SaveContinuation, which also calls PostSave, so PreSave and PostSave always
         // come in pairs inside the write lock.
         this.ReadWriteLock.EnterWriteLock();
         Persistency.PreSave();
-        // SaveAsync validates the metadata before creating its task, so a bad title throws here
-        // and the write lock is never released.
         var t = Task.Run(async () => await SaveAsync(fileName, saveMetaData, saveData));
         t.Wait();
 
@@ -214,8 +213,7 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
 
             NoThreadLog.Debug(
                 string.Format("Save state:{0} fileName:{1} saveSize:{2} EnterWriteLock", state, fileName, saveData.Length));
-            // If SaveAsync throws while validating the title, the catch below reports failure
-            // while the write lock stays held.
+            CheckSaveMetaData(fileName, saveMetaData);
             this.ReadWriteLock.EnterWriteLock();
             Persistency.PreSave();
             SaveAsync(fileName, saveMetaData, saveData).ContinueWith(saveTaskRes =>
@@ -256,10 +254,10 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
         this.ReadWriteLock.ExitWriteLock();
     }
 
-    internal Task<AGSaveResult> SaveAsync(string fileName, SaveMetaData saveMetaData, byte[] saveData)
+    void CheckSaveMetaData(string fileName, SaveMetaData saveMetaData)
     {
-        // These checks run synchronously, so they throw to the caller instead of returning
-        // Failure.
+        // These checks run before the write lock is taken, so they throw to the caller instead of
+        // returning Failure and leave the lock free.
         if (string.IsNullOrEmpty(saveMetaData.Title))
         {
             throw new ArgumentException("saveMetaData must have a valid Title. Title:" + saveMetaData.Title);
@@ -270,6 +268,10 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
         {
             throw new ArgumentException("saveMetaData.Title:" + saveMetaData.Title + " is reserved to AGPlayerPrefs. Check AGPlayerPrefs.AllGameSettingsBinarySlotMetaData. You probably should be using all settings within AGPlayerPrefs aPI, and not saving by yourself");
         }
+    }
+
+    internal Task<AGSaveResult> SaveAsync(string fileName, SaveMetaData saveMetaData, byte[] saveData)
+    {
         Log.Debug("SaveAsync call fileName:" + fileName);
         return Task.Run(
             async () =>
