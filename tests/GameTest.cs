@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using NUnit.Framework;
@@ -72,7 +73,8 @@ public abstract class GameTest
 
     protected static void FramesUntil(Func<bool> done)
     {
-        for (var i = 0; i < 1000 && !done(); i++)
+        var watch = Stopwatch.StartNew();
+        while (!done() && watch.Elapsed.TotalSeconds < 10)
         {
             Engine.Frame(0.01f);
             Thread.Sleep(1);
