@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -58,7 +57,7 @@ public class CoreTests : GameTest
 
         Application.Quit();
 
-        Assert.That(Output.Split('\n').Count(line => line.Contains("AGCore - [INFO] - RequestQuit")), Is.EqualTo(1));
+        Assert.That(Count("AGCore - [INFO] - RequestQuit"), Is.EqualTo(1));
         Assert.That(File.Exists(Path.Combine(SavePath, "AGReservedGameSettings.save")), Is.True);
         Engine.Play();
         StartLibrary();

@@ -53,6 +53,11 @@ public abstract class GameTest
         }
     }
 
+    protected int Count(string part)
+    {
+        return Output.Split(part).Length - 1;
+    }
+
     /// <summary>
     /// Inits the library with the temporary save folder and runs frames until it is ready.
     /// </summary>

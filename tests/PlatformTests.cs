@@ -7,11 +7,6 @@ using UnityEngine;
 
 public class PlatformTests : GameTest
 {
-    static int Count(string text, string part)
-    {
-        return text.Split(part).Length - 1;
-    }
-
     [Test]
     public void UnlockingAnAchievementCallsBackOnTheMainThreadAndFailsWithoutAContext()
     {
@@ -80,7 +75,7 @@ public class PlatformTests : GameTest
         Frames(2);
 
         Assert.That(Output, Does.Contain("MockInputSystem - [INFO] - MOCK - CanApplyLayout"));
-        Assert.That(Count(Output, "MOCK - Should ShowDisconnectApplet"), Is.EqualTo(1));
+        Assert.That(Count("MOCK - Should ShowDisconnectApplet"), Is.EqualTo(1));
     }
 
     [Test]
