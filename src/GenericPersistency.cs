@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 internal class GenericPersistency : AbstractAGPersistency
@@ -140,7 +143,7 @@ internal class GenericPersistency : AbstractAGPersistency
 				Log.Debug("GenericPersistency Load START - call fileName:" + fileName + " filePath:" + filePath);
 				using (FileStream file = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
-					BinaryFormatter bf = new BinaryFormatter();
+					BinaryFormatter bf = new BinaryFormatter { Binder = new SaveFileBinder(typeof(T)) };
 					Log.Debug("GenericPersistency Load OpenFile - call fileName:" + fileName);
 					T data = (T)bf.Deserialize(file);
 					Log.Debug("GenericPersistency Load END - call fileName:" + fileName);
@@ -174,4 +177,56 @@ internal class GenericPersistency : AbstractAGPersistency
 		});
 	}
 
+}
+
+/// <summary>
+/// Lets a save file make only the type that the load asks for, the types of its own assemblies and
+/// those of its type arguments, and the plain system types (values, strings, objects and generic
+/// collections) that they are built of. Any other type in the file fails the load instead of being
+/// made.
+/// </summary>
+internal class SaveFileBinder : SerializationBinder
+{
+	private readonly Type Expected;
+
+	public SaveFileBinder(Type expected)
+	{
+		Expected = expected;
+	}
+
+	public override Type BindToType(string assemblyName, string typeName)
+	{
+		Type type = Type.GetType(typeName + ", " + assemblyName);
+		if (type == null || !IsAllowed(type))
+		{
+			throw new SerializationException($"Type not allowed in a save file of {Expected}. Type:{typeName}, {assemblyName}");
+		}
+		return type;
+	}
+
+	private bool IsAllowed(Type type)
+	{
+		if (type.HasElementType)
+		{
+			return IsAllowed(type.GetElementType());
+		}
+		if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+		{
+			return false;
+		}
+		if (type.Assembly == typeof(object).Assembly)
+		{
+			return type == Expected || type.IsValueType || type == typeof(string) || type == typeof(object) || type.Namespace == "System.Collections.Generic";
+		}
+		return IsNamedBy(Expected, type.Assembly);
+	}
+
+	private static bool IsNamedBy(Type named, Assembly assembly)
+	{
+		if (named.HasElementType)
+		{
+			return IsNamedBy(named.GetElementType(), assembly);
+		}
+		return named.Assembly == assembly || named.GetGenericArguments().Any(argument => IsNamedBy(argument, assembly));
+	}
 }

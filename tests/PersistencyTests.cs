@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -49,6 +50,8 @@ public class PersistencyTests : GameTest
         Assert.That(Persistency.LoadSync<string>("missing").Item1, Is.EqualTo(AGLoadResult.Failure));
         File.WriteAllBytes(Path.Combine(SavePath, "broken.save"), new byte[] { 1, 2, 3 });
         Assert.That(Persistency.LoadSync<string>("broken").Item1, Is.EqualTo(AGLoadResult.Failure));
+        Persistency.SaveSync("other", Slot, new Version(1, 2).ToByteArray());
+        Assert.That(Persistency.LoadSync<object>("other").Item1, Is.EqualTo(AGLoadResult.Failure));
     }
 
     [Test]
