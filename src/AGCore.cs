@@ -80,7 +80,7 @@ public class AGCore : AGSingletonMonoBehaviour<AGCore>
     /// <summary>
     /// Notifies once per OnRequestQuit callback.
     /// </summary>
-    private void NotifyAndWait()
+    private async void NotifyAndWait()
     {
         Log.Debug("OnRequestQuit START");
 
@@ -101,8 +101,9 @@ public class AGCore : AGSingletonMonoBehaviour<AGCore>
                 Log.Debug($"OnRequestQuit finished {count}/{totalQuitTasks} tasks");
             });
 
-            // Wait until all callbacks was processed
-            Task.Run(() => { while (count < totalQuitTasks) { Task.Yield(); }});
+            // Wait until all callbacks was processed, checking again each time the caller's context
+            // runs, so the quit waits for subscribers that finish later without blocking the frame.
+            while (count < totalQuitTasks) { await Task.Yield(); }
             
             Log.Debug("OnRequestQuit TASKS END");
         }

@@ -31,17 +31,22 @@ public class CoreTests : GameTest
         StartLibrary();
         var core = AGCore.Instance;
         var subscriberRuns = 0;
+        System.Action finish = null;
         core.OnRequestQuit += onFinished =>
         {
             subscriberRuns++;
-            onFinished();
+            finish = onFinished;
         };
         AGPlayerPrefs.SetInt("runs", 3);
 
         core.RequestQuit();
         core.RequestQuit();
+        Frames(2);
 
         Assert.That(subscriberRuns, Is.EqualTo(1));
+        Assert.That(Application.isPlaying, Is.True);
+        finish();
+        Frames(1);
         Assert.That(Application.isPlaying, Is.False);
         Assert.That(Resources.FindObjectsOfTypeAll<AGCore>(), Is.Empty);
         Engine.Play();
