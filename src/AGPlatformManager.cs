@@ -61,11 +61,11 @@ public class AGPlatformManager : AGSingletonMonoBehaviour<AGPlatformManager>
         {
             Log.Debug("DelayedSetupActions START");
             
-            // Actions run in registration order during the first Update; an exception here leaves
-            // the queue full and setup runs again next frame.
-            foreach (var action in _delayedSetupActions)
+            // Actions run in registration order during the first Update, each taken off the queue
+            // before it runs, so one that throws is not run again and the rest run next frame.
+            while (_delayedSetupActions.Count > 0)
             {
-                action();
+                _delayedSetupActions.Dequeue()();
             }
             
             _delayedSetupActions.Clear();

@@ -124,4 +124,21 @@ public class PlatformTests : GameTest
 
         Assert.That(calls, Is.EqualTo(new[] { "first", "second", "update", "late", "update", "late" }));
     }
+
+    [Test]
+    public void AThrowingSetupActionRunsOnceAndTheRestAndAddedOnesRunNextFrame()
+    {
+        AGCore.Instance.Init(new VelteNixConfig { CustomSaveDataPath = SavePath });
+        var manager = AGPlatformManager.Instance;
+        var calls = new List<string>();
+        manager.RegisterDelayedSetupActions(() => calls.Add("first"));
+        manager.RegisterDelayedSetupActions(() => throw new System.InvalidOperationException("setup failed"));
+        manager.RegisterDelayedSetupActions(() => manager.RegisterDelayedSetupActions(() => calls.Add("added")));
+        manager.OnAgPlatformUpdate += () => calls.Add("update");
+
+        Frames(3);
+
+        Assert.That(calls, Is.EqualTo(new[] { "first", "added", "update", "update" }));
+        Assert.That(Count("setup failed"), Is.EqualTo(1));
+    }
 }
