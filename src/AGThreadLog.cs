@@ -12,39 +12,24 @@ public class AGThreadLog<T> where T : class
 
     public void Debug(string text)
     {
-        // Messages are dropped silently when no manager instance exists.
-        if (!AGThreadLogManager.Instance)
-        {
-            return;
-        }
-        AGThreadLogManager.Instance.Debug($"{ClassName} - " + text);
+        // Queued straight into the manager's static queue, without reaching for the manager from
+        // this thread; the lines wait there until a manager's Update prints them.
+        AGThreadLogManager.Messages.Enqueue(($"{ClassName} - " + text, AGThreadLogManager.LogLevel.DEBUG));
     }
 
     public void Info(string text)
     {
-        if (!AGThreadLogManager.Instance)
-        {
-            return;
-        }
-        AGThreadLogManager.Instance.Info($"{ClassName} - " + text);
+        AGThreadLogManager.Messages.Enqueue(($"{ClassName} - " + text, AGThreadLogManager.LogLevel.INFO));
     }
 
     public void Warning(string text)
     {
-        if (!AGThreadLogManager.Instance)
-        {
-            return;
-        }
-        AGThreadLogManager.Instance.Warning($"{ClassName} - " + text);
+        AGThreadLogManager.Messages.Enqueue(($"{ClassName} - " + text, AGThreadLogManager.LogLevel.WARNING));
     }
 
     public void Error(string text)
     {
-        if (!AGThreadLogManager.Instance)
-        {
-            return;
-        }
-        AGThreadLogManager.Instance.Error($"{ClassName} - " + text);
+        AGThreadLogManager.Messages.Enqueue(($"{ClassName} - " + text, AGThreadLogManager.LogLevel.ERROR));
     }
 }
 
@@ -66,7 +51,7 @@ public class AGThreadLogManager : AGSingletonMonoBehaviour<AGThreadLogManager>
     private AGLog<AGThreadLogManager> Log = new AGLog<AGThreadLogManager>();
     
     [SerializeField] 
-    private static ConcurrentQueue<(string, LogLevel)> Messages = new ConcurrentQueue<(string, LogLevel)>();
+    internal static ConcurrentQueue<(string, LogLevel)> Messages = new ConcurrentQueue<(string, LogLevel)>();
 
     public void Init()
     {

@@ -19,9 +19,11 @@ namespace UnityEngine
         internal static float Time;
         internal static int FrameCount;
         static FrameContext _context;
+        static Thread _mainThread;
 
         public static void Play()
         {
+            _mainThread = Thread.CurrentThread;
             Application.Quit();
             Application.Start();
             SceneManager.Start();
@@ -51,6 +53,17 @@ namespace UnityEngine
             SendToAll("LateUpdate");
             CullingGroup.RunAll();
             Coroutines.Resume(true);
+        }
+
+        /// <summary>
+        /// Engine calls that only the main thread may make throw, as in the engine, on any other.
+        /// </summary>
+        internal static void CheckMainThread(string member)
+        {
+            if (Thread.CurrentThread != _mainThread)
+            {
+                throw new UnityException(member + " can only be called from the main thread.");
+            }
         }
 
         /// <summary>
@@ -127,6 +140,13 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message)
+        {
         }
     }
 

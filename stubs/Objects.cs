@@ -138,6 +138,7 @@ namespace UnityEngine
     {
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
+            Engine.CheckMainThread("FindObjectsOfTypeAll");
             return Object.FindAll<T>();
         }
     }
@@ -149,6 +150,7 @@ namespace UnityEngine
 
         public GameObject(string name)
         {
+            Engine.CheckMainThread("GameObject");
             this.name = name;
             Register();
             transform = AddComponent<Transform>();

@@ -81,9 +81,10 @@ public class PlatformTests : GameTest
     [Test]
     public void LogLinesAreTaggedAndThreadLinesPrintAtTheNextUpdate()
     {
-        StartLibrary();
         var log = new AGLog<PlatformTests>();
         var threadLog = new AGThreadLog<PlatformTests>();
+        Task.Run(() => threadLog.Info("before the start")).Wait();
+        StartLibrary();
 
         log.Debug("hidden");
         log.Info("info");
@@ -107,6 +108,7 @@ public class PlatformTests : GameTest
         {
             Assert.That(Output, Does.Contain($"AGThreadLogManager - [{level}] - PlatformTests - worker {level.ToLower()}"));
         }
+        Assert.That(Output, Does.Contain("AGThreadLogManager - [INFO] - PlatformTests - before the start"));
     }
 
     [Test]
