@@ -86,10 +86,10 @@ public class CullingManager : AGSingletonMonoBehaviour<CullingManager>
                 var mrenderer = entry.GetComponent<Renderer>();
                 if (mrenderer)
                 {
-                    // Combines the x and y extents weighted by local scale; extents 2 and 1 at
-                    // scale 1 give sqrt(4 + 1) ≈ 2.24. Objects with neither a light nor a renderer
-                    // keep radius 1.
-                    radius = Mathf.Sqrt(Mathf.Pow(mrenderer.bounds.extents.x, 2) * mrenderer.gameObject.transform.localScale.x + Mathf.Pow(mrenderer.bounds.extents.y, 2) * mrenderer.gameObject.transform.localScale.y);
+                    // Combines the x and y extents of the world-space bounds, which already hold
+                    // the object's scale; extents 2 and 1 give sqrt(4 + 1) ≈ 2.24. Objects with
+                    // neither a light nor a renderer keep radius 1.
+                    radius = Mathf.Sqrt(Mathf.Pow(mrenderer.bounds.extents.x, 2) + Mathf.Pow(mrenderer.bounds.extents.y, 2));
                 }
             }
             var item = entry.gameObject.GetComponent<Cullable>();
@@ -141,8 +141,14 @@ public class CullingManager : AGSingletonMonoBehaviour<CullingManager>
         cullables[evt.index].ToggleVisibility(evt.isVisible);
     }
 
-    private void OnDestroy()
+    protected override void OnDestroy()
     {
+        base.OnDestroy();
+        // Nothing to release when RunCulling never ran.
+        if (cg == null)
+        {
+            return;
+        }
         // The callback is removed before Dispose so no event reaches a half-torn-down manager.
         cg.onStateChanged = null;
         cg.Dispose();

@@ -23,9 +23,12 @@ public class CullingTests : GameTest
     public void ObjectsOutOfViewAreDeactivatedAndDestroyingTheManagerStopsCulling()
     {
         StartLibrary();
+        Object.Destroy(CullingManager.Instance.gameObject);
+        Assert.That(Output, Does.Not.Contain("Exception"));
         var camera = new GameObject("camera").AddComponent<Camera>();
         var inView = WithRenderer("in view", 0, 10);
         var outOfView = WithRenderer("out of view", 20, 10);
+        outOfView.transform.localScale = new Vector3(-1, 1, 1);
         var behind = WithRenderer("behind", 0, -10);
         var pointLight = Place("point light", 30, 5);
         pointLight.AddComponent<Light>().range = 3;
