@@ -72,7 +72,8 @@ public class AGSingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
 	protected virtual void OnDestroy()
 	{
 		Log.Debug($"iii [AGSingleton-{typeof(T)}] OnDestroy {_instance?.GetHashCode()}");
-		_instance = null;
+		if (_instance == this)
+			_instance = null;
 	}
 
 }

@@ -35,6 +35,7 @@ public static class AGUtils
             }
             if (locationOpHandle.Result[0].ProviderId == "UnityEngine.ResourceManagement.ResourceProviders.LegacyResourcesProvider")
             {
+                Addressables.Release(locationOpHandle);
                 throw new Exception($"resKey:{resKey} is on Resources instead of addressables! Move out of resources or change API to Resources.Load");
             }
             AsyncOperationHandle<TObject> assetOpHandle = Addressables.LoadAssetAsync<TObject>(locationOpHandle.Result[0]);
@@ -44,6 +45,7 @@ public static class AGUtils
             Debug.Log($"LoadAddressablesAssetSync resKey:{resKey} END");
             return result;
         }
+        Addressables.Release(locationOpHandle);
         Debug.Log($"LoadAddressablesAssetSync resKey:{resKey} END");
         return default(TObject);
     }
@@ -63,6 +65,7 @@ public static class AGUtils
             Debug.Log($"LoadAddressablesAssetsSync resKey:{resKey} END");
             return result;
         }
+        Addressables.Release(locationOpHandle);
         Debug.Log($"LoadAddressablesAssetsSync resKey:{resKey} END");
         return null;
     }
