@@ -68,7 +68,6 @@ public class AGPlatformManager : AGSingletonMonoBehaviour<AGPlatformManager>
                 _delayedSetupActions.Dequeue()();
             }
             
-            _delayedSetupActions.Clear();
             // Actions registered after this point never run.
             _isReady = true;
             
