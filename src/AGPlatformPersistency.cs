@@ -264,7 +264,7 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
         }
         // The settings title is reserved for the "AGReservedGameSettings" file, so only
         // SaveGameSettingsSync may use it.
-        if (saveMetaData.Title == AGPlayerPrefs.AllGameSettingsBinarySlotMetaData.Title && fileName != "AGReservedGameSettings")
+        if (saveMetaData.Title == AGPlayerPrefs.AllGameSettingsBinarySlotMetaData.Title && fileName != AGPlayerPrefs.AllGameSettingsBinarySlotName)
         {
             throw new ArgumentException("saveMetaData.Title:" + saveMetaData.Title + " is reserved to AGPlayerPrefs. Check AGPlayerPrefs.AllGameSettingsBinarySlotMetaData. You probably should be using all settings within AGPlayerPrefs aPI, and not saving by yourself");
         }
@@ -469,21 +469,21 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
     {
         // Settings are stored under the reserved name with the reserved metadata, which is the
         // only combination SaveAsync allows for that title.
-        return SaveSync("AGReservedGameSettings", AGPlayerPrefs.AllGameSettingsBinarySlotMetaData, AGSerializer.ToByteArray(allData));
+        return SaveSync(AGPlayerPrefs.AllGameSettingsBinarySlotName, AGPlayerPrefs.AllGameSettingsBinarySlotMetaData, AGSerializer.ToByteArray(allData));
     }
 
     public (AGLoadResult, Dictionary<string, object>) LoadGameSettingsSync()
     {
         // Goes through the platform manager's persistency rather than this instance, so it checks
         // whichever instance that manager holds.
-        var existsResult = AGSingletonMonoBehaviour<AGPlatformManager>.Instance.Persistency.ExistsSync("AGReservedGameSettings");
+        var existsResult = AGSingletonMonoBehaviour<AGPlatformManager>.Instance.Persistency.ExistsSync(AGPlayerPrefs.AllGameSettingsBinarySlotName);
         // A missing file or a failed check returns Success with null data, so callers must treat
         // null as no saved settings.
         if (existsResult.Item1 != AGExistsResult.Success || !existsResult.Item2) {
             // This is a not expected situation, but we don't want to crash at the start of each game because of this.
             return (AGLoadResult.Success, null);
         }
-        return LoadSync<Dictionary<string, object>>("AGReservedGameSettings");
+        return LoadSync<Dictionary<string, object>>(AGPlayerPrefs.AllGameSettingsBinarySlotName);
     }
 
 

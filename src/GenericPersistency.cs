@@ -98,7 +98,7 @@ internal class GenericPersistency : AbstractAGPersistency
 				for (int i = 0; i < fileInfo.Length && fileCounter < files.Length; i++)
 				{
 					string file = Path.GetFileNameWithoutExtension(fileInfo[i].Name);
-					if (!file.StartsWith("AGReservedGameSettings") && !file.StartsWith("agIgnore"))
+					if (!file.StartsWith(AGPlayerPrefs.AllGameSettingsBinarySlotName) && !file.StartsWith(AGPlatformManager.IgnoreFileNamePrefix))
 					{
 						files[fileCounter] = Path.GetFileNameWithoutExtension(fileInfo[i].Name);
 						fileCounter++;
