@@ -25,14 +25,13 @@ public static class AGExtensions
     private static string ToHumanReadableInternal(double totalBytes)
     {
         int order = 0;
-        double value = 0d;
         while (totalBytes >= 1024 && order < sizes.Length - 1)
         {
             order++;
             totalBytes = totalBytes / 1024;
         }
 
-        return String.Format("{0:0.##} {1}", totalBytes + value, sizes[order]);
+        return String.Format("{0:0.##} {1}", totalBytes, sizes[order]);
     }
 
     public static T[] FindAllObjectsLikeRuntime<T>(this MonoBehaviour obj) where T : Component

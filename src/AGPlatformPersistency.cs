@@ -301,8 +301,7 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
                     }
 
                     Log.Debug("SaveAsync START - call fileName:" + fileName);
-                    byte[] dataToSave = saveData;
-                    var saveResult = await Persistency.Save(fileName, saveMetaData, dataToSave);
+                    var saveResult = await Persistency.Save(fileName, saveMetaData, saveData);
                     Log.Debug("SaveAsync END - call fileName:" + fileName);
 
                     return saveResult;

@@ -60,7 +60,7 @@ internal class GenericPersistency : AbstractAGPersistency
 	{
 		try
 		{
-			DirectoryInfo dirInfo = Directory.CreateDirectory(path);
+			Directory.CreateDirectory(path);
 			return AGCreateDirResult.Success;
 		}
 		catch (Exception e)
@@ -100,7 +100,7 @@ internal class GenericPersistency : AbstractAGPersistency
 					string file = Path.GetFileNameWithoutExtension(fileInfo[i].Name);
 					if (!file.StartsWith(AGPlayerPrefs.AllGameSettingsBinarySlotName) && !file.StartsWith(AGPlatformManager.IgnoreFileNamePrefix))
 					{
-						files[fileCounter] = Path.GetFileNameWithoutExtension(fileInfo[i].Name);
+						files[fileCounter] = file;
 						fileCounter++;
 					}
 				}
@@ -119,7 +119,7 @@ internal class GenericPersistency : AbstractAGPersistency
 		{
 			try
 			{
-				string filePath = GetFilePath($"{fileName}");
+				string filePath = GetFilePath(fileName);
 				Log.Debug("GenericPersistency Save START - call fileName:" + fileName + " filePath:" + filePath);
 				File.WriteAllBytes(filePath, saveData);
 				Log.Debug("GenericPersistency Save END - call fileName:" + fileName);
@@ -139,7 +139,7 @@ internal class GenericPersistency : AbstractAGPersistency
 		{
 			try
 			{
-				string filePath = GetFilePath($"{fileName}");
+				string filePath = GetFilePath(fileName);
 				Log.Debug("GenericPersistency Load START - call fileName:" + fileName + " filePath:" + filePath);
 				using (FileStream file = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
@@ -163,7 +163,7 @@ internal class GenericPersistency : AbstractAGPersistency
 		{
 			try
 			{
-				string filePath = GetFilePath($"{fileName}");
+				string filePath = GetFilePath(fileName);
 				Log.Debug("GenericPersistency Delete START - call fileName:" + fileName + " filePath:" + filePath);
 				File.Delete(filePath);
 				Log.Debug("GenericPersistency Delete END - call fileName:" + fileName);
