@@ -56,14 +56,14 @@ public class CullingManager : AGSingletonMonoBehaviour<CullingManager>
     /// Builds one bounding sphere per object in the list; the indices of cullables, cullablesRadius
     /// and all always line up.
     /// </summary>
-    public IEnumerator RunCulling(System.Collections.Generic.IList<GameObject> allMeshes)
+    public IEnumerator RunCulling(IList<GameObject> allMeshes)
     {
         cullables = new List<Cullable>();
         cullablesRadius = new List<float>();
 
-        for(var worldGeometryData = 0; worldGeometryData < allMeshes.Count; worldGeometryData++)
+        for(var i = 0; i < allMeshes.Count; i++)
         {
-            var entry = allMeshes[worldGeometryData];
+            var entry = allMeshes[i];
             var radius = 1f;
 
             var light = entry.GetComponent<Light>();
@@ -92,11 +92,11 @@ public class CullingManager : AGSingletonMonoBehaviour<CullingManager>
                     radius = Mathf.Sqrt(Mathf.Pow(mrenderer.bounds.extents.x, 2) + Mathf.Pow(mrenderer.bounds.extents.y, 2));
                 }
             }
-            var item = entry.gameObject.GetComponent<Cullable>();
+            var item = entry.GetComponent<Cullable>();
 
             if (!item)
             {
-                item = entry.gameObject.AddComponent<Cullable>();
+                item = entry.AddComponent<Cullable>();
             }
 
             item.enabled = true;

@@ -158,8 +158,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject gameObject => this;
-
         public bool activeSelf { get; private set; } = true;
 
         /// <summary>
