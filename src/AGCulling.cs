@@ -37,7 +37,7 @@ public class Cullable : MonoBehaviour
         Gizmos.color = Color.magenta;
         // Throws if this object was never registered by RunCulling, because the index lookup
         // returns -1.
-        var cullingBoundingSphere = AGSingletonMonoBehaviour<CullingManager>.Instance.GetBoundingSphere(this);
+        var cullingBoundingSphere = CullingManager.Instance.GetBoundingSphere(this);
         // Scaled by 1.01 so the selection sphere draws just outside the yellow sphere from
         // CullingManager.
         Gizmos.DrawWireSphere(cullingBoundingSphere.position, cullingBoundingSphere.radius * 1.01f);

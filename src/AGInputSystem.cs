@@ -57,9 +57,9 @@ public class AGInputSystem : AGSingletonMonoBehaviour<AGInputSystem>
         Log.Debug(string.Format("[AGInputSystem] - WaitDisconnectHandleAndCallPlatformHandler start time:{0}", System.DateTime.Now));
         // The delay is optional; with no callback configured the notice is shown on the next
         // frame.
-        if (AGSingletonMonoBehaviour<AGCore>.Instance.VelteNixConfig.OnControllerDisconnectBeforeApplet != null) {
+        if (AGCore.Instance.VelteNixConfig.OnControllerDisconnectBeforeApplet != null) {
             // The callback's return value is the wait in seconds before the notice.
-            yield return new WaitForSeconds(AGSingletonMonoBehaviour<AGCore>.Instance.VelteNixConfig.OnControllerDisconnectBeforeApplet());
+            yield return new WaitForSeconds(AGCore.Instance.VelteNixConfig.OnControllerDisconnectBeforeApplet());
         }
         Log.Debug(string.Format("[AGInputSystem] - WaitDisconnectHandleAndCallPlatformHandler after corroutine time:{0}", System.DateTime.Now));
         Log.Debug("[AGInputSystem] - Calling ShowDisconnectApplet");

@@ -17,13 +17,13 @@ public class AGPlatformManager : AGSingletonMonoBehaviour<AGPlatformManager>
     /// <summary>
     /// These properties resolve the singleton on each access and do not cache it.
     /// </summary>
-    public IAGPlatformPersistency Persistency => AGSingletonMonoBehaviour<AGPlatformPersistency>.Instance;
+    public IAGPlatformPersistency Persistency => AGPlatformPersistency.Instance;
     
     private IPlatform _platform;
-    public AGPlatformAchievements Achievements => AGSingletonMonoBehaviour<AGPlatformAchievements>.Instance;
-    public AGPlayerActivity PlayerActivity => AGSingletonMonoBehaviour<AGPlayerActivity>.Instance;
-    public AGPlatformStats PlayerStats => AGSingletonMonoBehaviour<AGPlatformStats>.Instance;
-    public AGInputSystem Input => AGSingletonMonoBehaviour<AGInputSystem>.Instance;
+    public AGPlatformAchievements Achievements => AGPlatformAchievements.Instance;
+    public AGPlayerActivity PlayerActivity => AGPlayerActivity.Instance;
+    public AGPlatformStats PlayerStats => AGPlatformStats.Instance;
+    public AGInputSystem Input => AGInputSystem.Instance;
 
     private bool _isReady;
     private readonly Queue<Action> _delayedSetupActions = new Queue<Action>();
@@ -43,15 +43,15 @@ public class AGPlatformManager : AGSingletonMonoBehaviour<AGPlatformManager>
     {
         Log.Debug("################################## AGPlatformManager:");
         
-        AGSingletonMonoBehaviour<AGPlatformPersistency>.Instance.Init();
-        AGSingletonMonoBehaviour<AGInputSystem>.Instance.Init();
-        AGSingletonMonoBehaviour<AGPlayerActivity>.Instance.Init();
-        AGSingletonMonoBehaviour<AGPlatformAchievements>.Instance.Init();
-        AGSingletonMonoBehaviour<AGPlatformStats>.Instance.Init();
+        AGPlatformPersistency.Instance.Init();
+        AGInputSystem.Instance.Init();
+        AGPlayerActivity.Instance.Init();
+        AGPlatformAchievements.Instance.Init();
+        AGPlatformStats.Instance.Init();
         
         // Thread log manager is set up after the platform services, so messages they queue before
         // this wait in the static queue.
-        ThreadLogManager = AGSingletonMonoBehaviour<AGThreadLogManager>.Instance;
+        ThreadLogManager = AGThreadLogManager.Instance;
         ThreadLogManager.Init();
     }
 

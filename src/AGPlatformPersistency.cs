@@ -475,7 +475,7 @@ internal class AGPlatformPersistency : AGSingletonMonoBehaviour<AGPlatformPersis
     {
         // Goes through the platform manager's persistency rather than this instance, so it checks
         // whichever instance that manager holds.
-        var existsResult = AGSingletonMonoBehaviour<AGPlatformManager>.Instance.Persistency.ExistsSync(AGPlayerPrefs.AllGameSettingsBinarySlotName);
+        var existsResult = AGPlatformManager.Instance.Persistency.ExistsSync(AGPlayerPrefs.AllGameSettingsBinarySlotName);
         // A missing file or a failed check returns Success with null data, so callers must treat
         // null as no saved settings.
         if (existsResult.Item1 != AGExistsResult.Success || !existsResult.Item2) {

@@ -134,7 +134,7 @@ public class AGPlatformStats : AGSingletonMonoBehaviour<AGPlatformStats>
                 {
                     throw new Exception("Implementation is not ready yet! Verify now!");
                 }
-                if (!AGSingletonMonoBehaviour<AGCore>.Instance.VelteNixConfig.ValidStats.Contains(statsData.StatsId))
+                if (!AGCore.Instance.VelteNixConfig.ValidStats.Contains(statsData.StatsId))
                 {
                     throw new Exception($"Stats not in the list of the valid stats! StatsData:{statsData}");
                 }

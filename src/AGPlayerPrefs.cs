@@ -35,7 +35,7 @@ public static class AGPlayerPrefs
             return;
         }
 
-        var loadGameSettingsSync = AGSingletonMonoBehaviour<AGPlatformManager>.Instance.Persistency.LoadGameSettingsSync();
+        var loadGameSettingsSync = AGPlatformManager.Instance.Persistency.LoadGameSettingsSync();
         // A failed or empty load starts from an empty dictionary, so earlier stored values are not
         // read back.
         _dataDic = loadGameSettingsSync.Item1 == AGLoadResult.Success && loadGameSettingsSync.Item2 != null ? loadGameSettingsSync.Item2 : new Dictionary<string, object>();
@@ -150,7 +150,7 @@ public static class AGPlayerPrefs
         }
 
         // Writes the whole dictionary in one synchronous call.
-        AGSingletonMonoBehaviour<AGPlatformManager>.Instance.Persistency.SaveGameSettingsSync(_dataDic);
+        AGPlatformManager.Instance.Persistency.SaveGameSettingsSync(_dataDic);
     }
 
     public static void SetFloat(string key, float value)

@@ -16,8 +16,8 @@ internal class GenericPersistency : AbstractAGPersistency
 		NoThreadLog.Debug("################################## GenericPersistency:");
 		Config = new PersistencyConfig
 		{
-			DataPath = AGSingletonMonoBehaviour<AGCore>.Instance.VelteNixConfig.CustomSaveDataPath ?? UnityEngine.Application.persistentDataPath,
-			SaveFileExtension = AGSingletonMonoBehaviour<AGCore>.Instance.VelteNixConfig.CustomSaveFileExtension ?? ".save"
+			DataPath = AGCore.Instance.VelteNixConfig.CustomSaveDataPath ?? UnityEngine.Application.persistentDataPath,
+			SaveFileExtension = AGCore.Instance.VelteNixConfig.CustomSaveFileExtension ?? ".save"
 		};
 	}
 
