@@ -66,12 +66,12 @@ public class AGPlatformAchievements : AGSingletonMonoBehaviour<AGPlatformAchieve
     {
         try
         {
-            var syncroContext = TaskScheduler.FromCurrentSynchronizationContext();
+            var scheduler = TaskScheduler.FromCurrentSynchronizationContext();
             Log.Debug("InitAchievements START");
             InitAchievementsAsync().ContinueWith(taskRes =>
             {
                 Log.Debug("InitAchievements END");
-            }, syncroContext);
+            }, scheduler);
         }
         catch (Exception e)
         {
@@ -102,13 +102,13 @@ public class AGPlatformAchievements : AGSingletonMonoBehaviour<AGPlatformAchieve
     {
         try
         {
-            var syncroContext = TaskScheduler.FromCurrentSynchronizationContext();
+            var scheduler = TaskScheduler.FromCurrentSynchronizationContext();
             Log.Debug($"UnlockAchievement achievementData:{achievementData}");
             UnlockAchievementAsync(achievementData).ContinueWith(taskRes =>
             {
                 UnlockAchievementContinuation(achievementData, taskRes);
                 onComplete?.Invoke(state, taskRes.Result);
-            }, syncroContext);
+            }, scheduler);
         }
         catch (Exception e)
         {
